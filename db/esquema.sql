@@ -21,8 +21,8 @@ insert into doc_subtipodocumento (id, subtipodocumento, prefijo, id_tipodocument
   (10, 'Requisición', 'REQ', 7, false), (11, 'Requisición con atributos obligatorios', 'RQA', 7, true),
   (15, 'Salida de equipo', 'SEQ', 6, false), (16, 'Remisión', 'REM', 6, false), (20, 'Orden de trabajo', 'OT', 2, false);
 insert into doc_estadotipodocumento (id, codigo, estadotipodocumento, id_tipodocumento, inicial) values
-  (1, 'ABI', 'Abierta', 2, true), (2, 'CER', 'Cerrada', 2, false), (3, 'ABI', 'Abierta', 6, true), (4, 'CER', 'Cerrada', 6, false),
-  (5, 'ABI', 'Abierta', 7, true), (6, 'CER', 'Cerrada', 7, false);
+  (2, 'CER', 'Cerrada', 2, false), (1, 'ABI', 'Abierta', 2, true), (4, 'CER', 'Cerrada', 6, false), (3, 'ABI', 'Abierta', 6, true),
+  (6, 'CER', 'Cerrada', 7, false), (5, 'ABI', 'Abierta', 7, true);
 insert into doc_estadotipodocumento_subtipodocumento (estadotipodocumento_subtipodocumento, id_estadotipodocumento_destino) values
   ('Crear orden de trabajo', 1), ('Crear remisión', 3), ('Crear requisición', 5);
 insert into doc_flujodocumento (id_subtipodocumento_origen, id_estadotipodocumento_origen, id_subtipodocumento_destino, replicaritems) values

@@ -69,8 +69,8 @@ namespace pruebas
         [Fact]
         public void J1_creaRequisicionEnEstadoInicialConNumeroYContactos()
         {
+            string l_str_numero = f_str_valor("select coalesce(max(documento_numero),0)+1 from doc_documento where id_subtipodocumento=10");
             string l_str_pagina = f_str_guardar(c_str_requisicion, null, "bus_subtipoDocumento", "10", "bus_estadoTipoDocumento", "6", "txt_asunto", "J1", "busContactos", "5,3", "txt_documento_requisicion", "Repuestos");
-            string l_str_numero = f_str_valor("select max(documento_numero) from doc_documento where id_subtipodocumento=10");
 
             Assert.Equal("Documento REQ" + l_str_numero + " creado", f_str_mensaje(l_str_pagina));
             Assert.Contains("value=\"" + l_str_numero + "\" name=\"formulario$txt_documento_numero\"", l_str_pagina);
