@@ -7,6 +7,7 @@
     }
 </script>
 <html>
+<head><meta charset="utf-8" /></head>
 <body>
     <form runat="server">
         <uc:formulario ID="formulario" runat="server" />
