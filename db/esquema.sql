@@ -1,4 +1,4 @@
--- Tables of the data layer (capadatos.samm_datos) and the rows the pages need from the start.
+-- Tables of the data layer (src/datos.cs) and the rows the pages need from the start.
 create table doc_tipodocumento (id int primary key, tipodocumento text);
 create table doc_subtipodocumento (id int primary key, subtipodocumento text, prefijo text, id_tipodocumento int references doc_tipodocumento, atributosobligatorios boolean default false, eid text default '1');
 create table doc_estadotipodocumento (id int primary key, codigo text, estadotipodocumento text, id_tipodocumento int references doc_tipodocumento, inicial boolean default false, eid text default '1');

@@ -1,3 +1,5 @@
+// The web base of the forms. web.f_int_usuarioActual() is a stand-in for a sign-in, which this program has not:
+// it reads the user from web.config.
 using System;
 using System.Configuration;
 using System.Web;
