@@ -127,6 +127,12 @@ namespace capadatos.samm_datos
             });
         }
 
+        /// <summary>The rows of the table that match the caller's filter, by id unless an order is given.</summary>
+        public static DataTable f_dtt_listar(string p_str_tabla, string p_str_filtro, string p_str_orden)
+        {
+            return f_dtt_consultar("select * from " + p_str_tabla + " where " + p_str_filtro + " order by " + (p_str_orden == "" ? "id" : p_str_orden));
+        }
+
         static object f_obj_ejecutar(NpgsqlTransaction p_trn, string p_str_sql, object[] p_objV_valores, Func<NpgsqlCommand, object> p_fun)
         {
             NpgsqlConnection l_con = p_trn != null ? p_trn.Connection : new NpgsqlConnection(ConfigurationManager.ConnectionStrings["conexion"].ConnectionString);
@@ -236,7 +242,7 @@ namespace capadatos.samm_datos
 
         public static DataTable f_dttequ_trazabilidades(string p_str_filtro, string p_str_orden, string p_str_campos, string p_str_consulta)
         {
-            return f_dtt_consultar("select * from equ_trazabilidad where " + p_str_filtro + " order by " + (p_str_orden == "" ? "id" : p_str_orden));
+            return f_dtt_listar("equ_trazabilidad", p_str_filtro, p_str_orden);
         }
     }
 
@@ -245,7 +251,7 @@ namespace capadatos.samm_datos
     {
         public static DataTable f_dttdoc_estadoTipoDocumento_subtipoDocumentos(string p_str_filtro, string p_str_orden, string p_str_campos, string p_str_consulta)
         {
-            return registro.f_dtt_consultar("select * from doc_estadotipodocumento_subtipodocumento where " + p_str_filtro + " order by " + (p_str_orden == "" ? "id" : p_str_orden));
+            return registro.f_dtt_listar("doc_estadotipodocumento_subtipodocumento", p_str_filtro, p_str_orden);
         }
 
         /// <summary>Runs the procedure named by a transition for the document; nothing when no name is given.</summary>
