@@ -97,8 +97,9 @@ namespace pruebas
                 string l_str_archivo = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../web/archivos/temp/" + l_str_pagina + "_1");
                 File.Delete(l_str_archivo);
 
-                f_str_guardar("http://127.0.0.1:8080/formularios/doc/" + l_str_pagina + ".aspx", null, "bus_subtipoDocumento", "11", "txt_asunto", "J3");
+                string l_str_respuesta = f_str_guardar("http://127.0.0.1:8080/formularios/doc/" + l_str_pagina + ".aspx", null, "bus_subtipoDocumento", "11", "txt_asunto", "J3", "busContactos", "3,5");
 
+                Assert.Equal("", f_str_mensaje(l_str_respuesta));
                 Assert.Equal("", f_str_documentos());
                 using (FileStream l_fls = File.OpenRead(l_str_archivo))
                 {
@@ -130,10 +131,10 @@ namespace pruebas
             Assert.Equal("12", f_str_valor("select id_tercero_transportador from doc_documento_salida where id=@p0", int.Parse(l_str_id)));
         }
 
-        /// <summary>Dispatches equipment (subtype 15) from the given source and checks where it went.</summary>
-        void s_despacharEquipo(string p_str_origen, string p_str_equipo, string p_str_clienteYSucursal)
+        /// <summary>Dispatches equipment (subtype 15) from the source, given in the URL or the selector, and checks where it went.</summary>
+        void s_despacharEquipo(string p_str_origen, bool p_bol_enSelector, string p_str_equipo, string p_str_clienteYSucursal)
         {
-            string l_str_pagina = f_str_guardar(c_str_salida + "?src=" + p_str_origen, null, "bus_subtipoDocumento", "15", "txt_asunto", "J7");
+            string l_str_pagina = f_str_guardar(c_str_salida + (p_bol_enSelector ? "" : "?src=" + p_str_origen), null, "bus_subtipoDocumento", "15", "txt_asunto", "J7", "bus_documento", p_bol_enSelector ? p_str_origen : "");
             string l_str_id = f_str_documentos().Split('|')[0];
 
             Assert.StartsWith("Documento SEQ", f_str_mensaje(l_str_pagina));
@@ -150,7 +151,7 @@ namespace pruebas
             string l_str_orden = f_str_valor("insert into doc_documento (id_subtipodocumento, id_estadotipodocumento, id_documento) values (20, 1, @p0) returning id", int.Parse(l_str_cliente));
             f_str_valor("insert into doc_documento_ot values (@p0, @p1)", int.Parse(l_str_orden), int.Parse(l_str_equipo));
 
-            s_despacharEquipo(l_str_orden, l_str_equipo, "70 30");
+            s_despacharEquipo(l_str_orden, false, l_str_equipo, "70 30");
         }
 
         [Fact]
@@ -162,13 +163,15 @@ namespace pruebas
             f_str_valor("insert into equ_trazabilidad (id_equipo, id_documento) values (@p0, @p1)", int.Parse(l_str_equipo), int.Parse(l_str_origen));
             f_str_valor("insert into doc_flujodocumento (id_subtipodocumento_origen, id_estadotipodocumento_origen, id_subtipodocumento_destino) select 16, 3, 15 where not exists (select 1 from doc_flujodocumento where id_subtipodocumento_origen=16)");
 
-            s_despacharEquipo(l_str_origen, l_str_equipo, "71 31");
+            s_despacharEquipo(l_str_origen, true, l_str_equipo, "71 31");
         }
 
         [Fact]
-        public void FechaFuturaYOrigenSinFlujoNoEscribenNadaEnNingunFormulario()
+        public void FechaFuturaOrigenSinFlujoYOrdenSinEquipoNoEscribenNada()
         {
             string l_str_origen = f_str_valor("insert into doc_documento (id_subtipodocumento, id_estadotipodocumento) values (10, 5) returning id");
+            string l_str_orden = f_str_valor("insert into doc_documento (id_subtipodocumento, id_estadotipodocumento) values (20, 1) returning id");
+            Assert.Equal("Error al guardar: La orden de trabajo no tiene equipo", f_str_mensaje(f_str_guardar(c_str_salida + "?src=" + l_str_orden, null, "bus_subtipoDocumento", "15")));
             foreach (string l_str_url in new[] { c_str_requisicion, c_str_salida })
             {
                 Assert.Equal("La fecha no puede ser posterior a la actual", f_str_mensaje(f_str_guardar(l_str_url, null, "bus_subtipoDocumento", "16", "fec_fecha_fh", DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm"))));

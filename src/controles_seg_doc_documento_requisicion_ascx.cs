@@ -47,9 +47,12 @@ namespace samm_componentes
             {
                 l_doc_documento.a_int_documento_numero = Convert.ToInt32(txt_documento_numero.Text);
             }
-            // The prefix is looked up from the selected subtype before the empty-selection check
-            // further down, so it is read even when the selector holds -1.
-            l_doc_documento.a_str_prefijo = new capadatos.samm_datos.doc_subtipoDocumento(bus_subtipoDocumento.ValorSeleccionado, -1).a_str_prefijo;
+            // The prefix is looked up from the selected subtype; when the selector holds -1 the
+            // loaded prefix stays.
+            if (bus_subtipoDocumento.ValorSeleccionado != -1)
+            {
+                l_doc_documento.a_str_prefijo = new capadatos.samm_datos.doc_subtipoDocumento(bus_subtipoDocumento.ValorSeleccionado, -1).a_str_prefijo;
+            }
             // Empty amount fields are stored as 0.0. Non-empty text is parsed with the current
             // culture, and non-numeric input throws FormatException.
             if (txt_subtotal.Text != "")
@@ -252,9 +255,10 @@ namespace samm_componentes
             {
                 l_str_mensaje = l_doc_documento.f_strActualizar(null);
             }
-            // Contacts are linked only when the save returned no message and at least one contact
-            // is selected. Their result becomes the message shown below.
-            if (string.IsNullOrEmpty(l_str_mensaje) & !string.IsNullOrEmpty(busContactos.ValorSeleccionado))
+            // Contacts are linked only when the save returned no message, at least one contact
+            // is selected and the document is stored (a serialized one has no id yet). Their
+            // result becomes the message shown below.
+            if (string.IsNullOrEmpty(l_str_mensaje) & !string.IsNullOrEmpty(busContactos.ValorSeleccionado) & l_doc_documento.a_int_id != 0)
             {
                 l_str_mensaje = new capadatos.samm_datos.doc_documento_contacto(web.f_int_usuarioActual()).f_str_actualizarXdocumento(samm_logica.Miscelanea.f_intV_crearLista(busContactos.ValorSeleccionado), l_doc_documento.a_int_id, web.f_str_empresaActual("doc_documento"), web.f_str_licencia(true));
             }

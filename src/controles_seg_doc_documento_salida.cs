@@ -57,8 +57,11 @@ namespace samm_componentes
             {
                 objDocProg.a_int_documento_numero = Convert.ToInt32(txt_documento_numero.Text);
             }
-            // The prefix is read from the selected subtype even when nothing is selected (-1).
-            objDocProg.a_str_prefijo = new capadatos.samm_datos.doc_subtipoDocumento(bus_subtipoDocumento.ValorSeleccionado, -1).a_str_prefijo;
+            // The prefix follows the selected subtype; with nothing selected (-1) the loaded one stays.
+            if (bus_subtipoDocumento.ValorSeleccionado != -1)
+            {
+                objDocProg.a_str_prefijo = new capadatos.samm_datos.doc_subtipoDocumento(bus_subtipoDocumento.ValorSeleccionado, -1).a_str_prefijo;
+            }
 
             if (txt_subtotal.Text != "")
             {
@@ -198,8 +201,8 @@ namespace samm_componentes
                 if (valReplicaItemsFlujo != samm_logica.enu_replicarItems.errorReplicando)
                 {
                     // A source work order without equipment (id 0) yields the "OTsinEquipo"
-                    // message.
-                    if (objDocProg.a_int_id_subtipoDocumento == 15 && objDocOrigen is capadatos.samm_datos.doc_documento_ot && ((capadatos.samm_datos.doc_documento_ot)objDocOrigen).a_int_id_equipo == 0)
+                    // message, and nothing is saved.
+                    if (objDocProg.a_int_id_subtipoDocumento == 15 && objDocOrigen.a_int_id_tipodocumento() == (int)samm_logica.enu_tipoDocumento.tp2ordenTrabajo && new capadatos.samm_datos.doc_documento_ot(objDocOrigen.a_int_id, -1).a_int_id_equipo == 0)
                     {
                         str_strError = samm_web.web.f_str_textoDesdeArchivoRecurso("res_etiquetas_doc", "OTsinEquipo");
                     }
@@ -207,7 +210,7 @@ namespace samm_componentes
                     // When the subtype needs mandatory attributes, the record is not inserted
                     // here. It is serialized to a temp file and a_str_argumento points to the
                     // equipment data step.
-                    if (samm_logica.Documento.f_bol_documentoConAtributosObligatorios(objDocProg.a_int_id_subtipoDocumento, samm_web.web.f_str_empresaActual()))
+                    else if (samm_logica.Documento.f_bol_documentoConAtributosObligatorios(objDocProg.a_int_id_subtipoDocumento, samm_web.web.f_str_empresaActual()))
                     {
                         a_str_argumento = "inc_datosEquipo";
                         a_bln_atributoObligatorio = true;
@@ -262,9 +265,9 @@ namespace samm_componentes
             {
                 str_strError = objDocProg.f_strActualizar(null);
             }
-            // Contacts are linked only when the save reported no error and some contact is
-            // selected. This comes after insert or update so the document id is known.
-            if (str_strError == "" & busContactos.ValorSeleccionado!="")
+            // Contacts are linked only when the save reported no error, some contact is
+            // selected and the document is stored (a serialized one has no id yet).
+            if (str_strError == "" & busContactos.ValorSeleccionado!="" & objDocProg.a_int_id != 0)
             {
                 capadatos.samm_datos.doc_documento_contacto objCon = new capadatos.samm_datos.doc_documento_contacto(samm_web.web.f_int_usuarioActual());
                 str_strError = objCon.f_str_actualizarXdocumento(samm_logica.Miscelanea.f_intV_crearLista(busContactos.ValorSeleccionado), objDocProg.a_int_id,samm_web.web.f_str_empresaActual("doc_documento"),samm_web.web.f_str_licencia(true));
@@ -281,7 +284,7 @@ namespace samm_componentes
                 {
                     if (objDocProg.a_int_id_subtipoDocumento == 15)
                     {
-                        str_strError = f_str_generarTrazabilidad(Convert.ToInt32(Request.QueryString["src"]), objDocProg.a_int_id);
+                        str_strError = f_str_generarTrazabilidad(objDocProg.a_int_id_documento, objDocProg.a_int_id);
                     }
                     // si se produce una replica de informacion
                     lbl_mensaje.Text = ((samm_web.FormularioDocumento)this.Page).s_accionesAlCrearDocumento(a_int_idRegistroDuplicar,objDocProg.a_int_id,txt_documento_numero);
@@ -290,7 +293,13 @@ namespace samm_componentes
                         // Reloads the just-inserted document so the status change works on the
                         // stored state.
                         objDocumento = new capadatos.samm_datos.doc_documento(objDocProg.a_int_id, samm_web.web.f_int_usuarioActual());
-                        str_strError = new samm_logica.Documento().f_str_cambiarEstadoDocumento(ref objDocumento, samm_logica.Documento.f_int_estadoDocumento("CER", 6, objDocProg.f_str_getEid()), samm_web.web.f_str_empresaActual(), samm_web.web.f_str_licencia(true), samm_web.web.f_int_usuarioActual(), samm_web.web.f_str_empresaActual(), samm_web.web.f_str_empresaActual(), "", DateTime.MinValue, true, null, null, null);
+                        str_strError += new samm_logica.Documento().f_str_cambiarEstadoDocumento(ref objDocumento, samm_logica.Documento.f_int_estadoDocumento("CER", 6, objDocProg.f_str_getEid()), samm_web.web.f_str_empresaActual(), samm_web.web.f_str_licencia(true), samm_web.web.f_int_usuarioActual(), samm_web.web.f_str_empresaActual(), samm_web.web.f_str_empresaActual(), "", DateTime.MinValue, true, null, null, null);
+                    }
+                    // The document exists, so a failed movement or status change is shown after
+                    // the creation message.
+                    if (str_strError != "")
+                    {
+                        lbl_mensaje.Text += ". " + Resources.res_mensajes.errorGuardar + ": " + str_strError;
                     }
                     // Keeping the new id makes the next save on this page take the update path.
                     a_int_idRegistroSeleccionado = objDocProg.a_int_id;
