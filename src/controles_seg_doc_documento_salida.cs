@@ -206,7 +206,6 @@ namespace samm_componentes
                     {
                         str_strError = samm_web.web.f_str_textoDesdeArchivoRecurso("res_etiquetas_doc", "OTsinEquipo");
                     }
-
                     // When the subtype needs mandatory attributes, the record is not inserted
                     // here. It is serialized to a temp file and a_str_argumento points to the
                     // equipment data step.
