@@ -67,37 +67,37 @@ namespace pruebas
         }
 
         [Fact]
-        public void J1_creaRequisicionEnEstadoInicialConNumeroYContactos()
+        public void CreaRequisicionEnEstadoInicialConNumeroYContactos()
         {
             string l_str_numero = f_str_valor("select coalesce(max(documento_numero),0)+1 from doc_documento where id_subtipodocumento=10");
-            string l_str_pagina = f_str_guardar(c_str_requisicion, null, "bus_subtipoDocumento", "10", "bus_estadoTipoDocumento", "6", "txt_asunto", "J1", "busContactos", "5,3", "txt_documento_requisicion", "Repuestos");
+            string l_str_pagina = f_str_guardar(c_str_requisicion, null, "bus_subtipoDocumento", "10", "bus_estadoTipoDocumento", "6", "txt_asunto", "Nueva", "busContactos", "5,3", "txt_documento_requisicion", "Repuestos");
 
             Assert.Equal("Documento REQ" + l_str_numero + " creado", f_str_mensaje(l_str_pagina));
             Assert.Contains("value=\"" + l_str_numero + "\" name=\"formulario$txt_documento_numero\"", l_str_pagina);
-            Assert.Matches("^\\d+\\|REQ" + l_str_numero + "\\|5\\|J1\\|3,5$", f_str_documentos());
+            Assert.Matches("^\\d+\\|REQ" + l_str_numero + "\\|5\\|Nueva\\|3,5$", f_str_documentos());
             Assert.Equal("Repuestos", f_str_valor("select documento_requisicion from doc_documento_requisicion join doc_documento using (id) where solicitante=@p0", a_str_solicitante));
         }
 
         [Fact]
-        public void J2_actualizaLaMismaRequisicionConSuEstadoYOtrosContactos()
+        public void ActualizaLaMismaRequisicionConSuEstadoYOtrosContactos()
         {
-            string l_str_pagina = f_str_guardar(c_str_requisicion, null, "bus_subtipoDocumento", "10", "txt_asunto", "J2", "busContactos", "3,5");
+            string l_str_pagina = f_str_guardar(c_str_requisicion, null, "bus_subtipoDocumento", "10", "txt_asunto", "Primera", "busContactos", "3,5");
             string l_str_id = f_str_documentos().Split('|')[0];
 
-            f_str_guardar(c_str_requisicion, l_str_pagina, "txt_asunto", "J2 cambiada", "bus_estadoTipoDocumento", "6", "busContactos", "5,8");
+            f_str_guardar(c_str_requisicion, l_str_pagina, "txt_asunto", "Cambiada", "bus_estadoTipoDocumento", "6", "busContactos", "5,8");
 
-            Assert.Matches("^" + l_str_id + "\\|REQ\\d+\\|6\\|J2 cambiada\\|5,8$", f_str_documentos());
+            Assert.Matches("^" + l_str_id + "\\|REQ\\d+\\|6\\|Cambiada\\|5,8$", f_str_documentos());
         }
 
         [Fact]
-        public void J3_J6_guardanElDocumentoConAtributosObligatoriosSinInsertarlo()
+        public void GuardanElDocumentoConAtributosObligatoriosSinInsertarlo()
         {
             foreach (string l_str_pagina in new[] { "doc_requisicion", "doc_documento_salida" })
             {
                 string l_str_archivo = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../web/archivos/temp/" + l_str_pagina + "_1");
                 File.Delete(l_str_archivo);
 
-                string l_str_respuesta = f_str_guardar("http://127.0.0.1:8080/formularios/doc/" + l_str_pagina + ".aspx", null, "bus_subtipoDocumento", "11", "txt_asunto", "J3", "busContactos", "3,5");
+                string l_str_respuesta = f_str_guardar("http://127.0.0.1:8080/formularios/doc/" + l_str_pagina + ".aspx", null, "bus_subtipoDocumento", "11", "txt_asunto", "Con atributos", "busContactos", "3,5");
 
                 Assert.Equal("", f_str_mensaje(l_str_respuesta));
                 Assert.Equal("", f_str_documentos());
@@ -110,41 +110,41 @@ namespace pruebas
         }
 
         [Fact]
-        public void J4_creaRemisionConQuienRecibeYTransportador()
+        public void CreaRemisionConQuienRecibeYTransportador()
         {
-            string l_str_pagina = f_str_guardar(c_str_salida, null, "bus_subtipoDocumento", "16", "bus_estadoTipoDocumento", "4", "txt_asunto", "J4", "bus_usuario_recibe", "4", "bus_tercero_transportador", "9", "txt_documento_salida", "Despacho");
+            string l_str_pagina = f_str_guardar(c_str_salida, null, "bus_subtipoDocumento", "16", "bus_estadoTipoDocumento", "4", "txt_asunto", "Nueva", "bus_usuario_recibe", "4", "bus_tercero_transportador", "9", "txt_documento_salida", "Despacho");
 
             Assert.StartsWith("Documento REM", f_str_mensaje(l_str_pagina));
-            Assert.Matches("^\\d+\\|REM\\d+\\|3\\|J4\\|$", f_str_documentos());
+            Assert.Matches("^\\d+\\|REM\\d+\\|3\\|Nueva\\|$", f_str_documentos());
             Assert.Equal("Despacho 4 9", f_str_valor("select concat_ws(' ', documento_salida, id_usuario_recibe, id_tercero_transportador) from doc_documento_salida join doc_documento using (id) where solicitante=@p0", a_str_solicitante));
         }
 
         [Fact]
-        public void J5_actualizaLaMismaRemisionConElEstadoElegido()
+        public void ActualizaLaMismaRemisionConElEstadoElegido()
         {
-            string l_str_pagina = f_str_guardar(c_str_salida, null, "bus_subtipoDocumento", "16", "txt_asunto", "J5");
+            string l_str_pagina = f_str_guardar(c_str_salida, null, "bus_subtipoDocumento", "16", "txt_asunto", "Primera");
             string l_str_id = f_str_documentos().Split('|')[0];
 
-            f_str_guardar(c_str_salida, l_str_pagina, "txt_asunto", "J5 cambiada", "bus_estadoTipoDocumento", "4", "bus_tercero_transportador", "12");
+            f_str_guardar(c_str_salida, l_str_pagina, "txt_asunto", "Cambiada", "bus_estadoTipoDocumento", "4", "bus_tercero_transportador", "12");
 
-            Assert.Matches("^" + l_str_id + "\\|REM\\d+\\|4\\|J5 cambiada\\|$", f_str_documentos());
+            Assert.Matches("^" + l_str_id + "\\|REM\\d+\\|4\\|Cambiada\\|$", f_str_documentos());
             Assert.Equal("12", f_str_valor("select id_tercero_transportador from doc_documento_salida where id=@p0", int.Parse(l_str_id)));
         }
 
         /// <summary>Dispatches equipment (subtype 15) from the source, given in the URL or the selector, and checks where it went.</summary>
         void s_despacharEquipo(string p_str_origen, bool p_bol_enSelector, string p_str_equipo, string p_str_clienteYSucursal)
         {
-            string l_str_pagina = f_str_guardar(c_str_salida + (p_bol_enSelector ? "" : "?src=" + p_str_origen), null, "bus_subtipoDocumento", "15", "txt_asunto", "J7", "bus_documento", p_bol_enSelector ? p_str_origen : "");
+            string l_str_pagina = f_str_guardar(c_str_salida + (p_bol_enSelector ? "" : "?src=" + p_str_origen), null, "bus_subtipoDocumento", "15", "txt_asunto", "Equipo", "bus_documento", p_bol_enSelector ? p_str_origen : "");
             string l_str_id = f_str_documentos().Split('|')[0];
 
             Assert.StartsWith("Documento SEQ", f_str_mensaje(l_str_pagina));
-            Assert.Matches("^\\d+\\|SEQ\\d+\\|4\\|J7\\|$", f_str_documentos());
+            Assert.Matches("^\\d+\\|SEQ\\d+\\|4\\|Equipo\\|$", f_str_documentos());
             Assert.Equal(p_str_clienteYSucursal, f_str_valor("select id_tercero || ' ' || id_sucursal from equ_equipo where id=@p0", int.Parse(p_str_equipo)));
             Assert.Equal("Remisión de salida 4 " + p_str_equipo + " " + p_str_clienteYSucursal + " 250 2026-01-15 10:30:00", f_str_valor("select concat_ws(' ', trazabilidad, id_tipotrazabilidad, id_equipo, id_tercero, id_sucursal, horometro, fecha_ff) from equ_trazabilidad where id_documento=@p0", int.Parse(l_str_id)));
         }
 
         [Fact]
-        public void J7_despachaElEquipoDeUnaOrdenDeTrabajoAlClienteDelDocumentoQueEllaCita()
+        public void DespachaElEquipoDeUnaOrdenDeTrabajoAlClienteDelDocumentoQueEllaCita()
         {
             string l_str_equipo = f_str_valor("insert into equ_equipo (id_tercero, id_sucursal, horometroactual) values (1, 1, 250) returning id");
             string l_str_cliente = f_str_valor("insert into doc_documento (id_subtipodocumento, id_tercero_cliente, id_sucursal) values (10, 70, 30) returning id");
@@ -155,7 +155,7 @@ namespace pruebas
         }
 
         [Fact]
-        public void J7_desdeOtroDocumentoHallaElEquipoEnSuTrazabilidad()
+        public void DesdeOtroDocumentoHallaElEquipoEnSuTrazabilidad()
         {
             string l_str_equipo = f_str_valor("insert into equ_equipo (id_tercero, id_sucursal, horometroactual) values (1, 1, 250) returning id");
             string l_str_cliente = f_str_valor("insert into doc_documento (id_subtipodocumento, id_tercero_cliente, id_sucursal) values (10, 71, 31) returning id");
