@@ -41,7 +41,6 @@ namespace samm_componentes
                 l_doc_documento.a_int_id_sucursal = bus_sucursal.ValorSeleccionado;
             }
 
-            capadatos.samm_datos.doc_documento l_doc_documento_padre = new capadatos.samm_datos.doc_documento(a_int_idRegistroSeleccionado, web.f_int_usuarioActual());
             l_doc_documento.a_str_documento_codigo = txt_documento_codigo.Text;
             if (txt_documento_numero.Text != "")
             {
@@ -199,7 +198,7 @@ namespace samm_componentes
                 // The source document's subtype and current state decide whether the flow allows
                 // creating this subtype from it. When the result is errores, nothing is inserted
                 // and the flow error message is shown instead.
-                l_enu_replicarItems = Documento.f_int_validaReplicarItemsEnFlujoDocumento(l_doc.a_int_id_subtipoDocumento, (int)l_doc.a_int_id_estadoTipoDocumento, l_doc_documento.a_int_id_subtipoDocumento.ToString(), web.f_str_empresaActual("doc_flujoDocumento"));
+                l_enu_replicarItems = Documento.f_int_validaReplicarItemsEnFlujoDocumento(l_doc.a_int_id_subtipoDocumento, l_doc.a_int_id_estadoTipoDocumento, l_doc_documento.a_int_id_subtipoDocumento.ToString(), web.f_str_empresaActual("doc_flujoDocumento"));
 
 
 
@@ -222,13 +221,12 @@ namespace samm_componentes
 
                         DataTable l_dttEstadoDocumento_subtipoDocumento;
                         string l_str_sp_ejecucionFinal;
-                        string l_subTipoDocumento = ""; l_str_sp_ejecucionFinal = "";
+                        l_str_sp_ejecucionFinal = "";
                         // Only the first active row whose destination is the initial state is
                         // used. With no rows, the final procedure name stays empty.
                         l_dttEstadoDocumento_subtipoDocumento = capadatos.samm_datos.doc_estadoTipoDocumento_subtipoDocumento.f_dttdoc_estadoTipoDocumento_subtipoDocumentos("active=1 and  id_estadotipodocumento_destino in (" + l_doc_documento.a_int_id_estadoTipoDocumento.ToString() + ")", "", "", "");
                         if (l_dttEstadoDocumento_subtipoDocumento.Rows.Count > 0)
                         {
-                            l_subTipoDocumento = l_dttEstadoDocumento_subtipoDocumento.Rows[0]["estadotipodocumento_subtipodocumento"].ToString();
                             l_str_sp_ejecucionFinal = l_dttEstadoDocumento_subtipoDocumento.Rows[0]["sp_ejecucionfinal"].ToString();
                         }
 
@@ -241,7 +239,7 @@ namespace samm_componentes
                                 //Crear la acción interna del estado destino
                                 capadatos.samm_datos.doc_estadoTipoDocumento_subtipoDocumento.f_str_ejecutarSPFinal(l_str_sp_ejecucionFinal, l_doc_documento.a_int_id, web.f_str_empresaActual(), web.f_int_usuarioActual());
                             }
-                            catch (Exception ex) 
+                            catch (Exception)
                             { }
                         }
                      }
