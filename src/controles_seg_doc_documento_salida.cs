@@ -47,9 +47,6 @@ namespace samm_componentes
                 objDocProg.a_int_id_sucursal = bus_sucursal.ValorSeleccionado;
             }
 
-            // objDocumento is loaded here but replaced before its only use in the closing step
-            // below.
-            objDocumento = new capadatos.samm_datos.doc_documento(a_int_idRegistroSeleccionado, samm_web.web.f_int_usuarioActual());
             objDocProg.a_str_documento_codigo = txt_documento_codigo.Text;
             // An empty number keeps the loaded value. Non-numeric text makes Convert.ToInt32 throw
             // a FormatException.
@@ -224,17 +221,13 @@ namespace samm_componentes
                     {
                         a_str_argumento = "";
                         DataTable dtt;
-                        string str_eid;
                         string str_SpEjecucionFinal = "";
-
-                        str_eid = "";
                         // Finds the active transition whose destination is the initial status.
-                        // Only the first row is used. With no rows, the eid and the final stored
-                        // procedure name stay empty.
+                        // Only the first row is used. With no rows, the final stored procedure
+                        // name stays empty.
                         dtt = capadatos.samm_datos.doc_estadoTipoDocumento_subtipoDocumento.f_dttdoc_estadoTipoDocumento_subtipoDocumentos("active=1 and  id_estadotipodocumento_destino in (" + Convert.ToString(objDocProg.a_int_id_estadoTipoDocumento) + ")", "", "", "");
                         if (dtt.Rows.Count > 0)
                         {
-                            str_eid = Convert.ToString(dtt.Rows[0]["estadotipodocumento_subtipodocumento"]);
                             str_SpEjecucionFinal = Convert.ToString(dtt.Rows[0]["sp_ejecucionfinal"]);
                         }
                         str_strError = objDocProg.f_strInsertar(samm_web.web.f_str_licencia(true), samm_web.web.f_str_empresaActual(), null);
@@ -318,7 +311,6 @@ namespace samm_componentes
             capadatos.samm_datos.equ_equipo objEquipo;
             capadatos.samm_datos.doc_documento_ot objdOT;
             capadatos.samm_datos.equ_trazabilidad objTrazabilidad;
-            string query = "";
 
             objTrazabilidad = new capadatos.samm_datos.equ_trazabilidad(samm_web.web.f_int_usuarioActual());
             objEquipo = null;
@@ -330,7 +322,7 @@ namespace samm_componentes
             }
             else
             {
-                DataTable dttDocOTTra = capadatos.samm_datos.equ_trazabilidad.f_dttequ_trazabilidades("active=1 and id_documento in (" + Convert.ToString(p_int_idOT) + ")", "", "", query);
+                DataTable dttDocOTTra = capadatos.samm_datos.equ_trazabilidad.f_dttequ_trazabilidades("active=1 and id_documento in (" + Convert.ToString(p_int_idOT) + ")", "", "", "");
                 if (dttDocOTTra.Rows.Count > 0)
                 {
                     objEquipo = new capadatos.samm_datos.equ_equipo(Convert.ToInt32(dttDocOTTra.Rows[0]["id_equipo"]), samm_web.web.f_int_usuarioActual());
