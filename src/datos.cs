@@ -17,7 +17,7 @@ namespace capadatos.samm_datos
     public abstract class registro
     {
         public int a_int_id;
-        string p_str_eid = "";
+        string a_str_eid = "";
 
         protected registro(int p_int_id, int p_int_usuario)
         {
@@ -35,7 +35,7 @@ namespace capadatos.samm_datos
                     FieldInfo l_fld = f_fldCampos(l_typ).FirstOrDefault(f => f_str_columna(f) == l_col.ColumnName);
                     if (l_col.ColumnName == "eid" && l_obj_valor != DBNull.Value)
                     {
-                        p_str_eid = l_obj_valor.ToString();
+                        a_str_eid = l_obj_valor.ToString();
                     }
                     else if (l_fld != null && l_obj_valor != DBNull.Value)
                     {
@@ -47,7 +47,7 @@ namespace capadatos.samm_datos
 
         public string f_str_getEid()
         {
-            return p_str_eid;
+            return a_str_eid;
         }
 
         public virtual string f_strInsertar(string p_str_licencia, string p_str_eid, NpgsqlTransaction p_trn)
@@ -57,10 +57,10 @@ namespace capadatos.samm_datos
 
         public string f_strActualizar(NpgsqlTransaction p_trn)
         {
-            return f_str_guardar(false, p_str_eid, p_trn);
+            return f_str_guardar(false, a_str_eid, p_trn);
         }
 
-        string f_str_guardar(bool p_bol_insertar, string p_str_eidGuardar, NpgsqlTransaction p_trn)
+        string f_str_guardar(bool p_bol_insertar, string p_str_eid, NpgsqlTransaction p_trn)
         {
             try
             {
@@ -72,7 +72,7 @@ namespace capadatos.samm_datos
                     // any other row is written under the id already held.
                     bool l_bol_nuevoBase = p_bol_insertar && l_typ.BaseType == typeof(registro);
                     l_lstColumnas.Add(l_bol_nuevoBase ? "eid" : "id");
-                    l_lstValores.Add(l_bol_nuevoBase ? (object)p_str_eidGuardar : a_int_id);
+                    l_lstValores.Add(l_bol_nuevoBase ? (object)p_str_eid : a_int_id);
                     string l_str_columnas = string.Join(",", l_lstColumnas);
                     string l_str_parametros = string.Join(",", l_lstColumnas.Select((c, i) => "@p" + i));
                     object l_obj_id = f_obj_consultarValor(p_trn, p_bol_insertar
@@ -83,7 +83,7 @@ namespace capadatos.samm_datos
                         a_int_id = Convert.ToInt32(l_obj_id);
                     }
                 }
-                p_str_eid = p_str_eidGuardar;
+                a_str_eid = p_str_eid;
                 return "";
             }
             catch (Exception ex)
@@ -215,7 +215,6 @@ namespace capadatos.samm_datos
     {
         public string a_str_prefijo;
         public int a_int_id_tipoDocumento;
-        public bool a_bol_atributosObligatorios;
 
         public doc_subtipoDocumento(int p_int_id, int p_int_usuario) : base(p_int_id, p_int_usuario) { }
     }
