@@ -220,8 +220,7 @@ namespace samm_componentes
                         a_str_argumento = "";
 
                         DataTable l_dttEstadoDocumento_subtipoDocumento;
-                        string l_str_sp_ejecucionFinal;
-                        l_str_sp_ejecucionFinal = "";
+                        string l_str_sp_ejecucionFinal = "";
                         // Only the first active row whose destination is the initial state is
                         // used. With no rows, the final procedure name stays empty.
                         l_dttEstadoDocumento_subtipoDocumento = capadatos.samm_datos.doc_estadoTipoDocumento_subtipoDocumento.f_dttdoc_estadoTipoDocumento_subtipoDocumentos("active=1 and  id_estadotipodocumento_destino in (" + l_doc_documento.a_int_id_estadoTipoDocumento.ToString() + ")", "", "", "");
